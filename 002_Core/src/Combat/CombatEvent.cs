@@ -1,5 +1,3 @@
-using Core.Content;
-
 namespace Core.Combat
 {
     /// <summary>

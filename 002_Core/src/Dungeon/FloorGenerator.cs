@@ -126,7 +126,7 @@ namespace Core.Dungeon
         {
             // A negative max means no limit; otherwise the type is allowed while its count is
             // below max, so 0 forbids it.
-            return max < 0 || !counts.TryGetValue(type, out var have) || have < max;
+            return max < 0 || (counts.TryGetValue(type, out var have) ? have : 0) < max;
         }
 
         /// <summary>Этаж босса — две комнаты, не процедурный этаж.</summary>
