@@ -113,7 +113,7 @@ namespace Gameplay.Dungeon
             // next one.
             run.Invulnerable = _game.GodMode;
 
-            _audio.PlayMusic(isBoss ? Music.Boss : Music.Combat);
+            _audio.PlayMusic(isBoss ? Music.BossFight : Music.Fight);
 
             _combat = new Combat(run, _enemyViews.Select(v => v.Config.ToDefinition(isBoss)),
                 settings, _skills.LoadoutDefinitions());
@@ -200,7 +200,7 @@ namespace Gameplay.Dungeon
             // refused action only plays the denied sound.
             if (_combat.Act(action, Combat.NeedsTarget(action) ? TargetModel : null))
             {
-                _audio.Play(action == HeroAction.Strike ? Sfx.HeroAttack : Sfx.HeroDefend);
+                _audio.Play(action == HeroAction.Strike ? Sfx.HeroStrike : Sfx.HeroDefend);
                 if (action == HeroAction.Strike)
                     _hero?.PlayAttack();
                 else
@@ -231,10 +231,10 @@ namespace Gameplay.Dungeon
             }
 
             _log.Clear();
-            _audio.Play(slot.Definition.Id == SkillId.Panacea ? Sfx.PanaceaCast : Sfx.SkillCast);
+            _audio.Play(slot.Definition.Id == SkillId.PowerStrike ? Sfx.HeroPowerStrike : Sfx.HeroSkill);
             // Shield shows the defend pose, Heal shows no hero animation, and every other effect
             // shows the attack pose.
-            if (slot.Definition.Effect == SkillEffect.Shield)
+            if (slot.Definition.Effect == SkillEffect.Counter)
                 _hero?.PlayDefend();
             else if (slot.Definition.Effect != SkillEffect.Heal)
                 _hero?.PlayAttack();
@@ -258,10 +258,10 @@ namespace Gameplay.Dungeon
 
             return definition.Effect switch
             {
-                SkillEffect.Damage => $"{damage} урона{heal}",
-                SkillEffect.DamageAll => $"{damage} всем{heal}",
+                SkillEffect.SingleTarget => $"{damage} урона{heal}",
+                SkillEffect.AllEnemies => $"{damage} всем{heal}",
                 SkillEffect.Stun => $"{damage}, оглушение",
-                SkillEffect.Shield => $"щит, {damage} в ответ",
+                SkillEffect.Counter => $"щит, {damage} в ответ",
                 SkillEffect.Finisher => $"{damage}, добить ≤{definition.FinisherHpPercent}%",
                 SkillEffect.Heal => $"+{definition.Heal} пламени",
                 _ => ""
@@ -279,39 +279,39 @@ namespace Gameplay.Dungeon
             var enemyName = e.Enemy?.Definition.Name;
             switch (e.Type)
             {
-                case CombatEventType.EnemyDamaged:
+                case CombatEventType.HeroHit:
                     _log.Add($"«{enemyName}»: −{e.Amount} HP");
                     break;
                 case CombatEventType.HeroDefended:
                     _log.Add($"Защита");
                     break;
-                case CombatEventType.Healed:
+                case CombatEventType.HeroHealed:
                     _log.Add($"+{e.Amount} пламени");
                     break;
                 case CombatEventType.SkillUsed:
                     _log.Add(_skills.Info(e.Skill.Id)?.DisplayName);
                     break;
-                case CombatEventType.Stunned:
+                case CombatEventType.EnemyStunned:
                     _log.Add($"«{enemyName}» оглушён");
                     break;
-                case CombatEventType.EnemyDefeated:
+                case CombatEventType.EnemyKilled:
                     _log.Add(e.Embers > 0
                         ? $"«{enemyName}» повержен: +{e.Amount} пламени, +{e.Embers} углей"
                         : $"«{enemyName}» повержен");
                     break;
-                case CombatEventType.HeroDamaged:
+                case CombatEventType.EnemyAttacked:
                     _log.Add($"«{enemyName}» бьёт: −{e.Amount} пламени");
                     break;
-                case CombatEventType.EnemyCharging:
+                case CombatEventType.EnemyCharged:
                     _log.Add($"«{enemyName}» заряжает удар");
                     break;
-                case CombatEventType.EnemyStealing:
+                case CombatEventType.EnemyStole:
                     _log.Add($"«{enemyName}» крадёт {e.Amount} пламени");
                     break;
                 case CombatEventType.EnemySkipped:
                     _log.Add($"«{enemyName}» пропускает ход");
                     break;
-                case CombatEventType.ReflectDamage:
+                case CombatEventType.CounterHit:
                     _log.Add($"Контрудар по «{enemyName}»: −{e.Amount} HP");
                     break;
             }
@@ -347,23 +347,23 @@ namespace Gameplay.Dungeon
         {
             switch (e.Type)
             {
-                case CombatEventType.HeroDamaged:
+                case CombatEventType.EnemyAttacked:
                     var attacker = ViewOf(e.Enemy)?.Config;
                     // Whether the sound is heavy depends on the attacker's current intent index.
                     // Without a config, the normal sound is used.
                     var heavy = attacker != null && attacker.IsHeavyAttack(e.Enemy.IntentIndex);
-                    _audio.Play(heavy ? Sfx.EnemyAttackHeavy : Sfx.EnemyAttack);
+                    _audio.Play(heavy ? Sfx.EnemyHeavyAttack : Sfx.EnemyAttack);
                     _audio.Play(Sfx.HeroDamaged);
                     _hero?.PlayHurt();
                     break;
-                case CombatEventType.EnemyStealing:
+                case CombatEventType.EnemyStole:
                     _audio.Play(Sfx.EnemySteal);
                     _hero?.PlayHurt();
                     break;
-                case CombatEventType.EnemyCharging:
+                case CombatEventType.EnemyCharged:
                     _audio.Play(Sfx.EnemyCharge);
                     break;
-                case CombatEventType.EnemyDefeated:
+                case CombatEventType.EnemyKilled:
                     _audio.Play(Sfx.EnemyDeath);
                     break;
             }

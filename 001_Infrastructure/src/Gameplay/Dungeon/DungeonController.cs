@@ -238,8 +238,8 @@ namespace Gameplay.Dungeon
                     if (!node.IsCleared) _tutorial.Show(TutorialTip.FirstChest);
                     SetupChest(node);
                     break;
-                case RoomType.Encounter:
-                case RoomType.MiniBoss:
+                case RoomType.Fight:
+                case RoomType.Boss:
                     if (node.IsCleared) SetHint("");
                     else StartFight();
                     break;
@@ -290,8 +290,8 @@ namespace Gameplay.Dungeon
             restPanel.Hide();
             BindChest(null);
             _audio.SetAmbience(Ambience.LowFlame, false);
-            if (result.Status == RunStatus.Defeated) _audio.Play(Sfx.HeroDied);
-            else if (result.Status == RunStatus.Retreated) _audio.Play(Sfx.BossDefeated);
+            if (result.Status == RunStatus.Dead) _audio.Play(Sfx.HeroDied);
+            else if (result.Status == RunStatus.Victory) _audio.Play(Sfx.BossDefeated);
 
             Debug.Log($"[Dungeon] Забег окончен: {result.Status}, глубина {result.Depth}, " +
                       $"углей добыто {result.EmbersCollected}, донесено {result.EmbersKept}.");
@@ -470,7 +470,7 @@ namespace Gameplay.Dungeon
             combat.StartCombat(
                 _run,
                 enemies,
-                _run.Current.Type == RoomType.MiniBoss,
+                _run.Current.Type == RoomType.Boss,
                 OnCombatFinished);
         }
 
@@ -483,7 +483,7 @@ namespace Gameplay.Dungeon
             if (outcome != Core.Combat.CombatOutcome.Victory) return;
             _audio.PlayMusic(Music.Dungeon);
 
-            if (_run.Current.Type == RoomType.MiniBoss) _run.WinBoss();
+            if (_run.Current.Type == RoomType.Boss) _run.WinBoss();
             else _run.WinFight(0, 0);
         }
 

@@ -1,3 +1,4 @@
+using Core.Dungeon;
 using Gameplay.Dungeon.Characters;
 using Gameplay.Effects;
 using Infrastructure.Services.Run;

@@ -38,7 +38,7 @@ namespace Gameplay.Effects
         [Tooltip("Какие приёмы дают вспышку")]
         [SerializeField] private List<SkillId> flashSkills = new List<SkillId>
         {
-            SkillId.Heavy, SkillId.Shout, SkillId.Quick, SkillId.Kick, SkillId.Fireball,
+            SkillId.PowerStrike, SkillId.Flash, SkillId.FlameBite, SkillId.Stun, SkillId.Sacrifice,
         };
 
         [Header("Числа")]
@@ -139,9 +139,9 @@ namespace Gameplay.Effects
 
             switch (e.Type)
             {
-                case CombatEventType.DamageToEnemy:
+                case CombatEventType.HeroHit:
                 // Both event types give the same hit, number and sparks.
-                case CombatEventType.AttackExecuted:
+                case CombatEventType.CounterHit:
                     if (enemyView != null)
                     {
                         enemyView.PlayHit();
@@ -150,7 +150,7 @@ namespace Gameplay.Effects
                     }
                     break;
 
-                case CombatEventType.EnemyDefeated:
+                case CombatEventType.EnemyKilled:
                     if (enemyView != null)
                     {
                         Sparks(killSparksPrefab, enemyView.transform.position, 30, 5f);
@@ -158,19 +158,19 @@ namespace Gameplay.Effects
                     Shake(killShake);
                     break;
 
-                case CombatEventType.DamageToHero:
+                case CombatEventType.EnemyAttacked:
                     // Shake scales with damage: 20 damage × 0.012 gives 0.24 units. Zero or
                     // negative amounts give no shake.
                     Shake(e.Amount * shakePerDamage);
                     HeroHurt($"−{e.Amount}");
                     break;
 
-                case CombatEventType.FlameStolen:
+                case CombatEventType.EnemyStole:
                     // Same light dip and number as damage, but the camera does not shake.
                     HeroHurt($"−{e.Amount}");
                     break;
 
-                case CombatEventType.Healed:
+                case CombatEventType.HeroHealed:
                     if (_hero != null)
                     {
                         ShowNumber(_hero.transform.position, $"+{e.Amount}", healColor);

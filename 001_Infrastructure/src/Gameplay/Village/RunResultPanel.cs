@@ -68,7 +68,7 @@ namespace Gameplay.Village
 				              + $"Комнат пройдено: {result.RoomsCleared}\n"
 				              + $"Углей добыто: {result.EmbersCollected}\n";
 				// The lost-embers line appears only for a death.
-				if (result.Status == RunStatus.Death)
+				if (result.Status == RunStatus.Dead)
 					text += $"Потеряно при смерти: {result.EmbersLost}\n";
 				text += $"Принесено в деревню: {result.EmbersKept}";
 				bodyText.text = text;
@@ -117,8 +117,8 @@ namespace Gameplay.Village
 		/// </summary>
 		private static NarratorEvent LineFor(RunStatus status) => status switch
 		{
-			RunStatus.Death => NarratorEvent.Death,
-			RunStatus.BossDefeated => NarratorEvent.BossDefeated,
+			RunStatus.Dead => NarratorEvent.Death,
+			RunStatus.Victory => NarratorEvent.BossDefeated,
 			_ => NarratorEvent.Return
 		};
 	}

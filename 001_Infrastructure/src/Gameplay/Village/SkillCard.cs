@@ -106,7 +106,7 @@ namespace Gameplay.Village
 			if (!_configured)
 				return;
 			if (_mode == Mode.Shop)
-				_audio.Play(_skills.TryBuy(_skill) ? Sfx.Buy : Sfx.ButtonDeny);
+				_audio.Play(_skills.TryBuy(_skill) ? Sfx.UpgradeBought : Sfx.Denied);
 			else
 			{
 				_skills.ToggleEquipped(_skill);

@@ -87,7 +87,7 @@ namespace Gameplay.Village
 		private void Buy()
 		{
 			if (_configured)
-				_audio.Play(_upgrades.TryBuy(_upgrade) ? Sfx.Buy : Sfx.ButtonDeny);
+				_audio.Play(_upgrades.TryBuy(_upgrade) ? Sfx.UpgradeBought : Sfx.Denied);
 		}
 
 		private void Refresh()

@@ -74,7 +74,7 @@ namespace Gameplay.Village
 
             // Сначала итог забега, остальное — после него.
             bool justDied = _runs.HasUnseenResult && _runs.LastResult != null
-                            && _runs.LastResult.Status == RunStatus.Died;
+                            && _runs.LastResult.Status == RunStatus.Dead;
             // Without a result panel the chain runs at once. Otherwise tips and the ending wait
             // for the panel's callback.
             if (resultPanel != null) resultPanel.ShowIfUnseen(() => AfterResult(justDied));

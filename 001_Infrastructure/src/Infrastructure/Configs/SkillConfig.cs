@@ -9,7 +9,7 @@ namespace Infrastructure.Configs
     public class SkillConfig : ScriptableObject
     {
         [Tooltip("Приём, известный с начала; в новой игре он уже стоит в билде")]
-        public SkillId StartingSkill = SkillId.BasicStrike;
+        public SkillId StartingSkill = SkillId.PowerStrike;
 
         /// <summary>
         /// New assets start with every skill from the design table. Saved assets keep their
@@ -62,14 +62,14 @@ namespace Infrastructure.Configs
             {
                 // Price 0 matches the tooltip rule that the skill is known from the start, as
                 // StartingSkill is by default.
-                [SkillId.BasicStrike] = ("Мощный удар", "25 урона одной цели", 0),
-                [SkillId.FlameBurst] = ("Вспышка", "14 урона всем врагам", 50),
+                [SkillId.PowerStrike] = ("Мощный удар", "25 урона одной цели", 0),
+                [SkillId.Flash] = ("Вспышка", "14 урона всем врагам", 50),
                 [SkillId.FlameBite] = ("Укус пламени", "15 урона одной цели и +5 пламени", 55),
                 [SkillId.Stun] = ("Оглушение", "8 урона; цель пропускает действие в этом ходу", 70),
                 [SkillId.Counter] = ("Контрудар", "Как Защита, и каждый напавший враг получает 12 урона", 65),
-                [SkillId.SacrificialFlame] = ("Жертвенный огонь", "45 урона одной цели", 90),
-                [SkillId.Execution] = ("Добивание", "10 урона. Если у цели осталось 30% здоровья или меньше — она погибает", 50),
-                [SkillId.RekindleSkill] = ("Раздуть пламя", "Восстанавливает 15 пламени, тратит ход; один раз за бой", 65)
+                [SkillId.Sacrifice] = ("Жертвенный огонь", "45 урона одной цели", 90),
+                [SkillId.Finisher] = ("Добивание", "10 урона. Если у цели осталось 30% здоровья или меньше — она погибает", 50),
+                [SkillId.Kindle] = ("Раздуть пламя", "Восстанавливает 15 пламени, тратит ход; один раз за бой", 65)
             };
 
             return SkillDefinition.DesignDocument()

@@ -57,7 +57,7 @@ namespace Infrastructure.Configs
                 [UpgradeId.Woodcutter] = ("Дровосек", "+4 угля в минуту за уровень"),
                 [UpgradeId.Sword] = ("Меч", "+1 к удару (усиливает и приёмы)"),
                 [UpgradeId.Shield] = ("Щит", "+15% защиты (макс. 90%)"),
-                [UpgradeId.FlameReserve] = ("Запас", "+10 стартового пламени"),
+                [UpgradeId.Reserve] = ("Запас", "+10 стартового пламени"),
                 [UpgradeId.Rest] = ("Привал", "+5 лечения на привале"),
                 [UpgradeId.Lantern] = ("Фонарь", "−0,5 пламени за каждую глубину при возврате"),
                 [UpgradeId.Key] = ("Ключ", "+20% углей из сундуков"),

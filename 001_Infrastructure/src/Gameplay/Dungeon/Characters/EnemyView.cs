@@ -134,7 +134,7 @@ namespace Gameplay.Dungeon.Characters
                     // Without a preview function the label shows the raw move value.
                     int damage = _attackPreview != null ? _attackPreview(move) : move.Value;
                     return $"Удар {damage}";
-                case EnemyMoveType.Buff:
+                case EnemyMoveType.Charge:
                     return "Заряжает удар";
                 case EnemyMoveType.Steal:
                     return $"Кража {move.Value}";

@@ -50,7 +50,7 @@ namespace Gameplay.Dungeon.Rooms
             Current.Setup(node, _config.PickBackground(floor, node));
             // Boss nodes may use a prefab marked Combat without a warning. Any other mismatch is
             // logged and the room is still used.
-            if (Current.Type != node.Type && (node.Type != RoomType.Boss || Current.Type != RoomType.Combat))
+            if (Current.Type != node.Type && (node.Type != RoomType.Boss || Current.Type != RoomType.Fight))
                 Debug.LogWarning(
                     $"RoomSpawner: префаб {prefab.name} помечен как {Current.Type}, а комната — {node.Type}.",
                     prefab);

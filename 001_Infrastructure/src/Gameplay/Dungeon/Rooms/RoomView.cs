@@ -9,7 +9,7 @@ namespace Gameplay.Dungeon.Rooms
     public class RoomView : MonoBehaviour
     {
         [Tooltip("Какой тип комнаты этот префаб изображает")]
-        [SerializeField] private RoomType type = RoomType.Combat;
+        [SerializeField] private RoomType type = RoomType.Fight;
         [Tooltip("SpriteRenderer фона. Спрайт в нём — заглушка, при показе заменяется случайным из RoomsConfig")]
         [SerializeField] private SpriteRenderer background;
         [Tooltip("Точка, куда ставится герой")]

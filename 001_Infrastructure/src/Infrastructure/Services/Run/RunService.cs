@@ -68,7 +68,7 @@ namespace Infrastructure.Services.Run
             HasUnseenResult = true;
             // Only EmbersKept goes to progress, and AddEmbers ignores zero or negative amounts.
             _progress.AddEmbers(result.EmbersKept);
-            if (result.Status == RunStatus.BossDefeated)
+            if (result.Status == RunStatus.Victory)
                 _progress.MarkBossDefeated();
         }
     }
