@@ -78,6 +78,12 @@ namespace UnityEngine
         /// <summary>Opens the launch scene at once, as the player does on start.</summary>
         public static void OpenScene(string name) => LoadNow(name);
 
+        /// <summary>Quitting: every object is destroyed, so each gets its OnDisable and OnDestroy.</summary>
+        public static void Shutdown()
+        {
+            foreach (var go in Objects.Where(o => !o.destroyed && o.transform.parent == null && !o.IsAsset).ToList()) DestroyNow(go);
+        }
+
         /// <summary>One frame of <paramref name="deltaTime"/> unscaled seconds.</summary>
         public static void Frame(float deltaTime)
         {

@@ -73,11 +73,23 @@ namespace Zenject
 
     public sealed class ProjectContext : Context
     {
-        public static ProjectContext Instance { get; private set; }
+        private static ProjectContext _instance;
+
+        /// <summary>The prefab the project context is made from on first use, as the host provides it.</summary>
+        public static GameObject Prefab { get; set; }
+
+        public static ProjectContext Instance
+        {
+            get
+            {
+                if (_instance == null) Instantiate(Prefab);
+                return _instance;
+            }
+        }
 
         private void Awake()
         {
-            Instance = this;
+            _instance = this;
             DontDestroyOnLoad(gameObject);
             Run(new DiContainer(), Array.Empty<GameObject>());
         }
