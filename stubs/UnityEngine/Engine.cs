@@ -43,6 +43,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, time and key: a fresh engine for a new boot.</summary>
         public static void Reset()
         {
+            Shutdown();
             Scenes.Clear();
             Objects.Clear();
             Coroutines.Clear();
