@@ -2,6 +2,7 @@
 // Settings"), each holding only its SceneContext with the scene's installer, makes the project
 // context from ConfigsInstaller and ProjectInstaller, opens the launch scene and presses keys.
 using System;
+using System.Linq;
 using System.Reflection;
 using Infrastructure.Configs;
 using Infrastructure.Installers;
@@ -19,9 +20,12 @@ namespace Player
         /// <summary>
         /// Boots the game into <paramref name="launchScene"/>. <paramref name="buildScene"/>, if
         /// given, adds a scene's objects while it is being built, before its context injects them.
+        /// Each of <paramref name="configs"/> goes into the ConfigsInstaller field of its type, as
+        /// the asset would hold it; the GameConfig is required.
         /// </summary>
-        public static void Boot(GameConfig config, string launchScene, string dataPath, Action<string> buildScene = null)
+        public static void Boot(string launchScene, string dataPath, Action<string> buildScene, params ScriptableObject[] configs)
         {
+            var config = configs.OfType<GameConfig>().Single();
             Engine.Reset();
             Engine.PersistentDataPath = dataPath;
             Engine.RegisterScene(config.MainMenuScene, SceneWith<MainMenuInstaller>);
@@ -29,12 +33,13 @@ namespace Player
             Engine.RegisterScene(config.DungeonScene, SceneWith<DungeonInstaller>);
             if (buildScene != null) Engine.SceneBuilding += buildScene;
 
-            var configs = ScriptableObject.CreateInstance<ConfigsInstaller>();
-            typeof(ConfigsInstaller).GetField("gameConfig", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(configs, config);
+            var installer = ScriptableObject.CreateInstance<ConfigsInstaller>();
+            foreach (var field in typeof(ConfigsInstaller).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                field.SetValue(installer, configs.FirstOrDefault(c => field.FieldType.IsInstanceOfType(c)));
 
             var project = Engine.NewPrefab("ProjectContext");
             var context = project.AddComponent<ProjectContext>();
-            context.ScriptableObjectInstallers.Add(configs);
+            context.ScriptableObjectInstallers.Add(installer);
             context.Installers.Add(project.AddComponent<ProjectInstaller>());
             ProjectContext.Prefab = project;
 

@@ -15,7 +15,7 @@ namespace Player
             var config = ScriptableObject.CreateInstance<GameConfig>();
             var dataPath = Path.Combine(AppContext.BaseDirectory, "PersistentData");
             Directory.CreateDirectory(dataPath);
-            GameHost.Boot(config, args.Length > 0 ? args[0] : config.MainMenuScene, dataPath);
+            GameHost.Boot(args.Length > 0 ? args[0] : config.MainMenuScene, dataPath, null, config);
 
             string line;
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)

@@ -15,7 +15,7 @@ namespace UnityEngine
         private string _name;
         internal bool destroyed;
 
-        public string name { get => _name ?? ""; set => _name = value; }
+        public virtual string name { get => _name ?? ""; set => _name = value; }
 
         private static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
@@ -158,6 +158,7 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, started, enabledState;
 
         public GameObject gameObject { get => gameObjectField; internal set => gameObjectField = value; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 

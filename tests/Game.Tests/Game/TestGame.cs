@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Infrastructure.Configs;
 using Player;
 using UnityEngine;
@@ -36,12 +37,23 @@ namespace Game.Tests.Game
             return this;
         }
 
+        /// <summary>Config assets the installer holds besides the GameConfig.</summary>
+        public List<ScriptableObject> Configs { get; } = new List<ScriptableObject>();
+
+        public T Asset<T>() where T : ScriptableObject
+        {
+            var asset = Configs.OfType<T>().FirstOrDefault();
+            if (asset == null) Configs.Add(asset = ScriptableObject.CreateInstance<T>());
+            return asset;
+        }
+
         public TestGame Boot(string launchScene)
         {
-            GameHost.Boot(Config, launchScene, DataPath, name =>
+            Configs.Add(Config);
+            GameHost.Boot(launchScene, DataPath, name =>
             {
                 if (_scenes.TryGetValue(name, out var build)) build();
-            });
+            }, Configs.ToArray());
             return this;
         }
 

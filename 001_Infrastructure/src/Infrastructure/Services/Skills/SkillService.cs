@@ -150,7 +150,7 @@ namespace Infrastructure.Services.Skills
             return true;
         }
 
-        // Первый вход: отмечаем колоду как инициализированную и сохраняем.
+        // Первый вход: стартовый приём встаёт в билд, колода отмечается как инициализированная и сохраняется.
         private void EnsureDefaultLoadout()
         {
             ProgressData progress = _save.Data.Progress;
@@ -159,6 +159,8 @@ namespace Infrastructure.Services.Skills
                 return;
             }
 
+            if (!Equipped.Contains(_config.StartingSkill.ToString()))
+                Equipped.Insert(0, _config.StartingSkill.ToString());
             progress.LoadoutInitialized = true;
             _save.Save();
         }
