@@ -33,7 +33,7 @@ namespace Game.Tests.Game
         /// <summary>What the named scene holds besides its context.</summary>
         public TestGame Scene(string name, Action build)
         {
-            _scenes[name] = build;
+            _scenes[name] = _scenes.TryGetValue(name, out var before) ? before + build : build;
             return this;
         }
 

@@ -227,5 +227,32 @@ namespace Game.Tests.Game
             _epilogue.transform.Find("Close").GetComponent<Button>().onClick.Invoke();
             Assert.True(game.Resolve<IProgressService>().EpilogueSeen);
         }
+
+        [Fact]
+        public void EndingComicPlaysOnceAfterTheFirstBossVictory()
+        {
+            var game = new TestGame().Scene("Game", BuildVillage);
+            game.Configs.Add(Build.Comics(1));
+            using (game.Boot("MainMenu"))
+            {
+                var progress = game.Resolve<IProgressService>();
+                var comics = game.Resolve<Infrastructure.Services.Comics.IComicService>();
+                progress.MarkBossDefeated();
+                game.Resolve<GameStateMachine>().Enter<VillageState>();
+                game.Frames(3);
+                Assert.True(comics.IsPlaying);
+                game.Press("escape");
+                game.Frames(3);
+                Assert.False(comics.IsPlaying);
+                Assert.True(progress.EpilogueSeen);
+                Assert.False(_epilogue.activeSelf);
+
+                game.Resolve<GameStateMachine>().Enter<DungeonState>();
+                game.Frames(3);
+                game.Resolve<GameStateMachine>().Enter<VillageState>();
+                game.Frames(3);
+                Assert.False(comics.IsPlaying);
+            }
+        }
     }
 }
