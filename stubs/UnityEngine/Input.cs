@@ -14,7 +14,6 @@ namespace UnityEngine.InputSystem.Controls
         /// <summary>The host's press: down for the next frame only.</summary>
         public void Press() => _pressedFrame = Time.frameCount + 1;
         public bool wasPressedThisFrame => _pressedFrame == Time.frameCount;
-        public bool isPressed => wasPressedThisFrame;
     }
 
     public sealed class KeyControl : ButtonControl { }
@@ -32,9 +31,7 @@ namespace UnityEngine.InputSystem
 {
     using UnityEngine.InputSystem.Controls;
 
-    public abstract class InputDevice { }
-
-    public sealed class Keyboard : InputDevice
+    public sealed class Keyboard
     {
         public static Keyboard current { get; internal set; } = new Keyboard();
         public KeyControl escapeKey { get; } = new KeyControl();
@@ -53,7 +50,7 @@ namespace UnityEngine.InputSystem
         public KeyControl digit6Key { get; } = new KeyControl();
     }
 
-    public sealed class Mouse : InputDevice
+    public sealed class Mouse
     {
         public static Mouse current { get; internal set; } = new Mouse();
         public ButtonControl leftButton { get; } = new ButtonControl();
@@ -61,7 +58,7 @@ namespace UnityEngine.InputSystem
         public Vector2Control scroll { get; } = new Vector2Control();
     }
 
-    public sealed class Gamepad : InputDevice
+    public sealed class Gamepad
     {
         public static Gamepad current { get; internal set; } = new Gamepad();
         public ButtonControl startButton { get; } = new ButtonControl();

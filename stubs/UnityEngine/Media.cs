@@ -6,13 +6,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Texture : Object { public int width, height; }
-    public class Texture2D : Texture { }
-
     public class Sprite : Object
     {
-        public Rect rect;
-        public Texture2D texture;
         public Bounds bounds;
     }
 
@@ -38,12 +33,9 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
         public bool mute;
         public bool playOnAwake = true;
-        public float spatialBlend;
-        public int priority = 128;
         public float time;
         [NonSerialized] private bool _playing;
         [NonSerialized] public AudioClip lastOneShot;
@@ -52,7 +44,6 @@ namespace UnityEngine
         public void Play() => _playing = true;
         public void Stop() => _playing = false;
         public void Pause() => _playing = false;
-        public void UnPause() => _playing = true;
         public void PlayOneShot(AudioClip shot) => lastOneShot = shot;
         public void PlayOneShot(AudioClip shot, float volumeScale) => lastOneShot = shot;
     }
@@ -63,7 +54,6 @@ namespace UnityEngine
         public Material sharedMaterial;
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public int sortingOrder;
-        public string sortingLayerName = "Default";
         public Bounds bounds;
     }
 
@@ -71,14 +61,11 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
         public Vector2 size = Vector2.one;
     }
 
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5f;
-        public Color backgroundColor = Color.black;
         public static Camera main => Engine.Find<Camera>(false).FirstOrDefault(c => c.CompareTag("MainCamera"));
     }
 
@@ -88,8 +75,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode;
         public int sortingOrder;
-        public bool overrideSorting;
-        public Camera worldCamera;
     }
 
     public class CanvasGroup : Behaviour
@@ -97,7 +82,6 @@ namespace UnityEngine
         public float alpha = 1f;
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
     }
 
     public class RuntimeAnimatorController : Object
@@ -262,7 +246,6 @@ namespace UnityEngine
         public void Play() => _playing = true;
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) => _playing = false;
         public void Clear() { }
-        public void Emit(int count) { }
     }
 }
 
@@ -334,7 +317,5 @@ namespace UnityEngine.Rendering.Universal
         public float pointLightInnerRadius;
         public float pointLightOuterRadius = 1f;
         public float falloffIntensity = 0.5f;
-        public float shadowIntensity;
-        public float volumeIntensity;
     }
 }

@@ -225,7 +225,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object

@@ -37,7 +37,6 @@ namespace UnityEngine
         public static void Log(object message, Object context = null) => Console.WriteLine(message);
         public static void LogWarning(object message, Object context = null) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message, Object context = null) => Console.Error.WriteLine("Error: " + message);
-        public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
     }
 
     public static class Application

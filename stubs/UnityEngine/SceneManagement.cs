@@ -17,8 +17,6 @@ namespace UnityEngine.SceneManagement
         private readonly SceneData _data;
         internal Scene(SceneData data) => _data = data;
         public string name => _data?.Name;
-        public bool isLoaded => _data != null && _data == SceneManager.ActiveSceneData;
-        public bool IsValid() => _data != null;
         public GameObject[] GetRootGameObjects() => Engine.Roots(_data);
     }
 

@@ -6,7 +6,6 @@ namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft = 257, Top = 258, Left = 513, Center = 514, Right = 516, MidlineLeft = 4097, Midline = 4098 }
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-    public enum TextOverflowModes { Overflow, Ellipsis, Truncate }
     public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
 
     public class TMP_FontAsset : Object { }
@@ -34,14 +33,9 @@ namespace TMPro
                 return new Bounds(Vector3.zero, new Vector3(width, lines.Length * fontSize, 0f));
             }
         }
-        public TextOverflowModes overflowMode;
         public Vector4 margin;
-        public int maxVisibleCharacters = 99999;
-        public float characterSpacing;
-        public Material fontSharedMaterial;
         public int sortingOrder;
 
-        public void SetText(string sourceText) => text = sourceText;
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
     }
 

@@ -29,8 +29,6 @@ namespace UnityEngine
         }
 
         public Quaternion rotation { get => localRotation; set => localRotation = value; }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public Vector3 eulerAngles { get => localEulerAngles; set => localEulerAngles = value; }
 
         public Vector3 lossyScale => parentField == null ? localScale : Scale(parentField.lossyScale, localScale);
         private static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
@@ -86,14 +84,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public bool IsChildOf(Transform other)
-        {
-            for (var t = this; t != null; t = t.parentField)
-                if (t == other) return true;
-            return false;
-        }
 
         /// <summary>AddComponent&lt;RectTransform&gt; turns the Transform into a RectTransform.</summary>
         internal RectTransform BecomeRect()

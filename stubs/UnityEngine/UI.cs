@@ -35,15 +35,10 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData { }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
-        public enum InputButton { Left, Right, Middle }
-
         public PointerEventData(EventSystem eventSystem) => currentInputModule = eventSystem?.currentInputModule;
         public Vector2 position;
-        public InputButton button;
         public BaseInputModule currentInputModule;
     }
 
@@ -52,10 +47,9 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject;
     }
 
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
 
     public class UIBehaviour : MonoBehaviour { }
     public class BaseInputModule : UIBehaviour { }
@@ -103,7 +97,6 @@ namespace UnityEngine.UI
         public bool raycastTarget = true;
         public Material material;
         public RectTransform rectTransform => transform as RectTransform;
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color.a = alpha;
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -111,30 +104,15 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         public Sprite sprite;
         public Type type;
-        public FillMethod fillMethod;
-        public float fillAmount = 1f;
         public bool preserveAspect;
-        public void SetNativeSize() { }
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
-    }
-
-    public abstract class BaseMeshEffect : UIBehaviour { }
-
-    public class Shadow : BaseMeshEffect
+    public class Outline : UIBehaviour
     {
         public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance = new Vector2(1f, -1f);
     }
-
-    public class Outline : Shadow { }
 
     public class Selectable : UIBehaviour
     {
@@ -149,10 +127,7 @@ namespace UnityEngine.UI
         {
             for (var t = transform; t != null; t = t.parent)
                 foreach (var group in t.GetComponents<CanvasGroup>())
-                {
                     if (!group.interactable) return false;
-                    if (group.ignoreParentGroups) return interactable;
-                }
             return interactable;
         }
     }
@@ -202,7 +177,6 @@ namespace UnityEngine.UI
 
         public float minValue;
         public float maxValue = 1f;
-        public bool wholeNumbers;
         public SliderEvent onValueChanged = new SliderEvent();
         private float _value;
 
@@ -219,8 +193,7 @@ namespace UnityEngine.UI
 
         public void SetValueWithoutNotify(float input)
         {
-            var clamped = Mathf.Clamp(input, minValue, maxValue);
-            _value = wholeNumbers ? Mathf.RoundToInt(clamped) : clamped;
+            _value = Mathf.Clamp(input, minValue, maxValue);
         }
     }
 
@@ -232,27 +205,5 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
         public float matchWidthOrHeight;
-    }
-
-    public abstract class LayoutGroup : UIBehaviour { }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        public float spacing;
-        public bool childForceExpandWidth = true, childForceExpandHeight = true;
-        public bool childControlWidth, childControlHeight;
-    }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public class LayoutElement : UIBehaviour
-    {
-        public float minWidth = -1f, minHeight = -1f, preferredWidth = -1f, preferredHeight = -1f;
-        public bool ignoreLayout;
-    }
-
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
     }
 }

@@ -85,7 +85,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color Lerp(Color a, Color b, float t)
@@ -165,7 +164,6 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float InverseLerp(float a, float b, float v) => a == b ? 0f : Clamp01((v - a) / (b - a));
         public static float MoveTowards(float current, float target, float maxDelta)
             => Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
         public static float SmoothStep(float from, float to, float t)
@@ -176,7 +174,6 @@ namespace UnityEngine
         }
         public static int RoundToInt(float v) => (int)Math.Round(v, MidpointRounding.ToEven);
         public static int FloorToInt(float v) => (int)Math.Floor(v);
-        public static int CeilToInt(float v) => (int)Math.Ceiling(v);
         public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
         public static float Sin(float v) => (float)Math.Sin(v);
         public static float Cos(float v) => (float)Math.Cos(v);
@@ -230,8 +227,6 @@ namespace UnityEngine
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
             => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => Linear(timeStart, valueStart, timeEnd, valueEnd);
 
         public float Evaluate(float time)
         {
