@@ -232,7 +232,7 @@ namespace Gameplay.Dungeon
 
             _log.Clear();
             _audio.Play(slot.Definition.Id == SkillId.PowerStrike ? Sfx.HeroPowerStrike : Sfx.HeroSkill);
-            // Shield shows the defend pose, Heal shows no hero animation, and every other effect
+            // Counter shows the defend pose, Heal shows no hero animation, and every other effect
             // shows the attack pose.
             if (slot.Definition.Effect == SkillEffect.Counter)
                 _hero?.PlayDefend();
