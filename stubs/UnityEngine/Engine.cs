@@ -222,8 +222,10 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object target, float delay = 0f)
         {
-            if (target is ScriptableObject || target is null) { if (target != null) target.destroyed = true; return; }
-            DestroyQueue.Add((target, Time.time + delay));
+            if (target is null) return;
+            // An asset has no scene objects to tear down: it reads as null at once.
+            if (target is ScriptableObject) target.destroyed = true;
+            else DestroyQueue.Add((target, Time.time + delay));
         }
 
         private static void DestroyNow(Object target)
