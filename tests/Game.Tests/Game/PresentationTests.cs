@@ -84,7 +84,7 @@ namespace Game.Tests.Game
                 barFrame = Build.Object("Frame", bar.transform);
                 bar.GetComponent<TutorialHighlight>().Set("tip", TutorialTip.FlameBar).Set("frame", barFrame);
             });
-            using var game = scene.Boot(r => r.Current.Neighbours.Count > 1).Game;
+            using var game = scene.Boot(r => r.Current.Neighbours.Any(n => n.Type != RoomType.Fight)).Game;
             var tutorial = game.Resolve<ITutorialService>();
             Assert.True(tutorial.WasShown(TutorialTip.MapIntro));
             Assert.False(mapFrame.activeSelf);
