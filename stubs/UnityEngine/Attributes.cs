@@ -10,9 +10,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public readonly Type m_Type0, m_Type1;
+        public readonly Type m_Type0;
         public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -27,18 +26,13 @@ namespace UnityEngine
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public sealed class TextAreaAttribute : PropertyAttribute
-    {
-        public TextAreaAttribute() { }
-        public TextAreaAttribute(int minLines, int maxLines) { }
-    }
+    public sealed class TextAreaAttribute : PropertyAttribute { }
     public sealed class DisallowMultipleComponent : Attribute { }
 
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string fileName { get; set; }
         public string menuName { get; set; }
-        public int order { get; set; }
     }
 }
 

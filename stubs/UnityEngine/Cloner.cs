@@ -25,7 +25,7 @@ namespace UnityEngine
 
         private static GameObject CloneObject(GameObject source, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var clone = new GameObject(true) { name = source.name, layer = source.layer, tag = source.tag };
+            var clone = new GameObject(true) { name = source.name, tag = source.tag };
             clone.SetActiveSilently(source.activeSelf);
             clone.SceneOf = SceneManagement.SceneManager.ActiveSceneData;
             Engine.Register(clone);

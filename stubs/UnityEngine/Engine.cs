@@ -16,7 +16,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
         private static readonly List<GameObject> Objects = new List<GameObject>();
         private static readonly List<Coroutine> Coroutines = new List<Coroutine>();
-        private static readonly List<(Object target, float at)> DestroyQueue = new List<(Object, float)>();
+        private static readonly List<Object> DestroyQueue = new List<Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> Messages = new Dictionary<(Type, string), MethodInfo>();
         private static (string scene, AsyncOperation operation)? _pendingLoad;
         private static AsyncOperation _pendingCompletion;
@@ -115,11 +115,9 @@ namespace UnityEngine
             foreach (var behaviour in Behaviours())
                 if (behaviour.started && behaviour.isActiveAndEnabled) CallMessage(behaviour, "LateUpdate");
 
-            foreach (var entry in DestroyQueue.Where(e => e.at <= Time.time).ToList())
-            {
-                DestroyQueue.Remove(entry);
-                DestroyNow(entry.target);
-            }
+            var destroying = DestroyQueue.ToList();
+            DestroyQueue.Clear();
+            foreach (var target in destroying) DestroyNow(target);
             Coroutines.RemoveAll(c => c.done);
         }
 
@@ -220,12 +218,12 @@ namespace UnityEngine
             CallMessage(behaviour, want ? "OnEnable" : "OnDisable");
         }
 
-        internal static void QueueDestroy(Object target, float delay = 0f)
+        internal static void QueueDestroy(Object target)
         {
             if (target is null) return;
             // An asset has no scene objects to tear down: it reads as null at once.
             if (target is ScriptableObject) target.destroyed = true;
-            else DestroyQueue.Add((target, Time.time + delay));
+            else DestroyQueue.Add(target);
         }
 
         private static void DestroyNow(Object target)
@@ -368,12 +366,7 @@ namespace UnityEngine
     public sealed class AsyncOperation
     {
         public event Action<AsyncOperation> completed;
-        public bool isDone { get; private set; }
 
-        internal void Complete()
-        {
-            isDone = true;
-            completed?.Invoke(this);
-        }
+        internal void Complete() => completed?.Invoke(this);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Input System package (not its code): a keyboard, mouse and gamepad whose
 // controls the host presses for exactly one frame (Press makes wasPressedThisFrame true during the
-// next frame), and project-wide actions as the host sets them (none by default).
+// next frame), and project-wide actions, which the host leaves unset.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,7 +67,6 @@ namespace UnityEngine.InputSystem
 
     public sealed class InputAction
     {
-        public InputAction(string name) => this.name = name;
         public string name { get; }
         public ButtonControl button { get; } = new ButtonControl();
         public Vector2Control vector { get; } = new Vector2Control();
@@ -76,17 +75,10 @@ namespace UnityEngine.InputSystem
         public bool WasPressedThisFrame() => enabled && button.wasPressedThisFrame;
     }
 
-    /// <summary>Actions by "Map/Name"; the host builds one and sets InputSystem.actions.</summary>
+    /// <summary>Actions by "Map/Name", found by the whole path or by the name alone.</summary>
     public sealed class InputActionAsset : ScriptableObject
     {
         private readonly List<InputAction> _actions = new List<InputAction>();
-
-        public InputAction AddAction(string path)
-        {
-            var action = new InputAction(path);
-            _actions.Add(action);
-            return action;
-        }
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {

@@ -19,9 +19,7 @@ namespace UnityEngine
     public class Material : Object
     {
         public Shader shader;
-        public Color color = Color.white;
         public Material(Shader shader) => this.shader = shader;
-        public Material(Material source) { shader = source.shader; color = source.color; }
     }
 
     public class AudioClip : Object
@@ -34,25 +32,19 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
-        public float time;
         [NonSerialized] private bool _playing;
         [NonSerialized] public AudioClip lastOneShot;
 
         public bool isPlaying => _playing && clip != null;
         public void Play() => _playing = true;
         public void Stop() => _playing = false;
-        public void Pause() => _playing = false;
-        public void PlayOneShot(AudioClip shot) => lastOneShot = shot;
         public void PlayOneShot(AudioClip shot, float volumeScale) => lastOneShot = shot;
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial;
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public int sortingOrder;
         public Bounds bounds;
     }
@@ -61,7 +53,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public Vector2 size = Vector2.one;
     }
 
     public class Camera : Behaviour
@@ -69,7 +60,7 @@ namespace UnityEngine
         public static Camera main => Engine.Find<Camera>(false).FirstOrDefault(c => c.CompareTag("MainCamera"));
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Canvas : Behaviour
     {
@@ -89,7 +80,7 @@ namespace UnityEngine
         public AnimatorControllerParameter[] parameters = new AnimatorControllerParameter[0];
     }
 
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Trigger = 9 }
 
     [Serializable]
     public class AnimatorControllerParameter
@@ -111,7 +102,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController;
-        public float speed = 1f;
         public AnimatorControllerParameter[] parameters => runtimeAnimatorController?.parameters ?? new AnimatorControllerParameter[0];
         [NonSerialized] public string lastTrigger;
         public void SetTrigger(string name) => lastTrigger = name;
@@ -151,10 +141,10 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
+    public enum ParticleSystemStopAction { None, Destroy }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box, Circle = 10 }
+    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemShapeType { Sphere, Circle = 10 }
 
     public class ParticleSystemRenderer : Renderer { }
 
@@ -207,7 +197,6 @@ namespace UnityEngine
         [Serializable]
         public class EmissionModule
         {
-            public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f;
             public Burst[] bursts = new Burst[0];
             public void SetBursts(Burst[] bursts) => this.bursts = bursts;
@@ -216,7 +205,6 @@ namespace UnityEngine
         [Serializable]
         public class ShapeModule
         {
-            public bool enabled = true;
             public ParticleSystemShapeType shapeType;
             public float radius = 1f;
         }
@@ -240,12 +228,9 @@ namespace UnityEngine
         public ShapeModule shape = new ShapeModule();
         public ColorOverLifetimeModule colorOverLifetime = new ColorOverLifetimeModule();
         public SizeOverLifetimeModule sizeOverLifetime = new SizeOverLifetimeModule();
-        [NonSerialized] private bool _playing;
 
-        public bool isPlaying => _playing;
-        public void Play() => _playing = true;
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) => _playing = false;
-        public void Clear() { }
+        public void Play() { }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
     }
 }
 
@@ -253,7 +238,6 @@ namespace UnityEngine.Rendering
 {
     public class Volume : Behaviour
     {
-        public float weight = 1f;
         public bool isGlobal;
         public VolumeProfile profile;
     }
@@ -309,7 +293,7 @@ namespace UnityEngine.Rendering.Universal
 
     public class Light2D : Behaviour
     {
-        public enum LightType { Parametric, Freeform, Sprite, Point, Global }
+        public enum LightType { Parametric, Point, Global }
 
         public LightType lightType = LightType.Point;
         public Color color = Color.white;

@@ -8,7 +8,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -64,7 +64,6 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
-        public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj, t);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -88,8 +87,6 @@ namespace UnityEngine
         [NonSerialized] internal SceneManagement.SceneData SceneOf;
         private bool _active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -109,7 +106,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public SceneManagement.Scene scene => new SceneManagement.Scene(transform.root.gameObject.SceneOf);
         public bool activeSelf => _active;
@@ -132,8 +128,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var needed in new[] { require.m_Type0, require.m_Type1 })
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                if (GetComponent(require.m_Type0) == null) AddComponent(require.m_Type0);
             if (type == typeof(RectTransform) && !(transform is RectTransform))
                 return transform.BecomeRect();
             var component = (Component)Cloner.NewInstance(type);
@@ -160,10 +155,8 @@ namespace UnityEngine
         public GameObject gameObject { get => gameObjectField; internal set => gameObjectField = value; }
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();

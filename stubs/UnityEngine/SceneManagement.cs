@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     internal sealed class SceneData
     {

@@ -4,9 +4,9 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, Left = 513, Center = 514, Right = 516, MidlineLeft = 4097, Midline = 4098 }
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
+    public enum TextAlignmentOptions { TopLeft = 257, Center = 514 }
+    public enum FontStyles { Normal = 0, Bold = 1 }
+    public enum TextWrappingModes { NoWrap, Normal }
 
     public class TMP_FontAsset : Object { }
 
@@ -33,7 +33,6 @@ namespace TMPro
                 return new Bounds(Vector3.zero, new Vector3(width, lines.Length * fontSize, 0f));
             }
         }
-        public Vector4 margin;
         public int sortingOrder;
 
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }

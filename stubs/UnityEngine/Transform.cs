@@ -1,13 +1,12 @@
 // Stand-in for the Unity engine (not Unity's code): Transform and RectTransform — the hierarchy,
 // sibling order and positions as plain values (a world position is the parent's plus the local one).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform parentField;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
@@ -16,11 +15,10 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => parentField; set => SetParent(value); }
+        public Transform parent => parentField;
         public Transform root => parentField == null ? this : parentField.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 position
         {
@@ -40,8 +38,6 @@ namespace UnityEngine
             this.position = position;
             this.rotation = rotation;
         }
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

@@ -28,7 +28,6 @@ namespace UnityEngine.Events
         [NonSerialized] private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke(T0 arg0) { foreach (var listener in _listeners.ToList()) listener(arg0); }
     }
 }
@@ -95,7 +94,6 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform => transform as RectTransform;
     }
 
@@ -103,7 +101,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite;
         public Type type;
         public bool preserveAspect;
@@ -116,12 +114,8 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
-
         public bool interactable = true;
-        public Transition transition = Transition.ColorTint;
         public Graphic targetGraphic;
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
         public bool IsInteractable()
         {
@@ -201,7 +195,7 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
         public float matchWidthOrHeight;
