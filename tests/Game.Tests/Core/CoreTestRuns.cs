@@ -25,7 +25,7 @@ namespace Game.Tests.Core
         public static DungeonRun AtStairs(BalanceSettings balance = null)
         {
             var run = New(7, balance);
-            while (!run.IsAtStairs) run.MoveTo(run.NextOnPath());
+            while (!run.IsAtStairs && run.MoveTo(run.NextOnPath())) { }
             return run;
         }
 

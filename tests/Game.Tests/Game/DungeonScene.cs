@@ -12,6 +12,7 @@ using Infrastructure.Services.Run;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 
 namespace Game.Tests.Game
 {
@@ -116,9 +117,18 @@ namespace Game.Tests.Game
         public DungeonScene Boot(System.Func<DungeonRun, bool> until = null)
         {
             Game.Boot("Dungeon");
-            while (until != null && !until(Run)) Game.Resolve<IRunService>().StartRun();
+            if (until != null) Draw(Game, until);
             Game.Frames();
             return this;
+        }
+
+        /// <summary>Draws runs until one fits <paramref name="until"/>; fails after 500 draws.</summary>
+        public static DungeonRun Draw(TestGame game, System.Func<DungeonRun, bool> until)
+        {
+            var runs = game.Resolve<IRunService>();
+            for (var i = 0; i < 500 && !until(runs.Current); i++) runs.StartRun();
+            Assert.True(until(runs.Current), "no drawn run fits");
+            return runs.Current;
         }
 
         public DungeonRun Run => Game.Resolve<IRunService>().Current;
@@ -130,6 +140,13 @@ namespace Game.Tests.Game
         {
             MapContent.GetComponentsInChildren<MapNodeView>(true).Last(v => v.Node == node).Click();
             Game.Frames();
+        }
+
+        /// <summary>Strikes until the fight is over, at most 20 times; false if it is not.</summary>
+        public bool FightOut()
+        {
+            for (var i = 0; i < 20 && Fighting; i++) Press("1");
+            return !Fighting;
         }
 
         public FloorNode Neighbour(RoomType type) => Run.Current.Neighbours.First(n => n.Type == type);

@@ -36,7 +36,7 @@ namespace Game.Tests.Game
             scene.Balance.StartFlame = 20;
             scene.Balance.CorridorCost = 8;
             var said = new List<string>();
-            using var game = scene.Boot(r => r.Current.Neighbours.Count > 1 && r.Current.Neighbours.Any(n => n.Type == RoomType.Chest)).Game;
+            using var game = scene.Boot(r => r.Current.Neighbours.Count(n => n.Type == RoomType.Chest) > 1).Game;
             const string lowFlame = "«Темнота подходит ближе. Она любопытна».";
             game.Resolve<INarrator>().Spoke += line => { if (line.Text == lowFlame) said.Add(line.Text); };
             var run = scene.Run;
@@ -61,9 +61,11 @@ namespace Game.Tests.Game
             scene.Click(entrance);
             Assert.Same(entrance, run.Current);
             Assert.Equal(12, run.Flame);
-            scene.Click(run.Current.Neighbours.First(n => !n.IsVisited));
+            scene.Click(entrance.Neighbours.Last(n => n.Type == RoomType.Chest));
+            Assert.Equal(4, run.Flame);
             Assert.Equal(new[] { lowFlame }, said);
-            scene.Click(run.Current.Neighbours.First(n => !n.IsVisited || n != run.Current));
+            scene.Click(entrance);
+            Assert.Same(entrance, run.Current);
             Assert.Single(said);
         }
 
@@ -116,7 +118,7 @@ namespace Game.Tests.Game
             foreach (var step in run.Floor.Path.Skip(1))
             {
                 scene.Click(step);
-                while (scene.Fighting) scene.Press("1");
+                Assert.True(scene.FightOut());
             }
             Assert.True(scene.Stairs.activeSelf);
             scene.Stairs.transform.Find("Deeper").GetComponent<Button>().Click();
@@ -127,7 +129,7 @@ namespace Game.Tests.Game
             foreach (var step in run.Floor.Path.Skip(1))
             {
                 scene.Click(step);
-                while (scene.Fighting) scene.Press("1");
+                Assert.True(scene.FightOut());
             }
             var flame = run.Flame;
             var loot = run.Loot;
@@ -195,7 +197,7 @@ namespace Game.Tests.Game
             using (var game = boss.Boot().Game)
             {
                 boss.Click(boss.Neighbour(RoomType.Boss));
-                while (boss.Fighting) boss.Press("1");
+                Assert.True(boss.FightOut());
                 Assert.Equal(RunStatus.Victory, game.Resolve<Infrastructure.Services.Run.IRunService>().LastResult.Status);
                 Assert.True(game.Resolve<IProgressService>().BossDefeated);
                 Assert.Equal(60, game.Resolve<IProgressService>().Embers);

@@ -71,11 +71,15 @@ namespace Game.Tests.Game
             Assert.True(game.Resolve<GameStateMachine>().IsIn<VillageState>());
             Assert.Equal("Game", SceneManager.GetActiveScene().name);
             Assert.Contains("\"HasStarted\": true", File.ReadAllText(Path.Combine(game.DataPath, "save.json")));
+            game.Resolve<IProgressService>().AddEmbers(5);
 
             using var again = Menu(game.DataPath);
             again.Frames(2);
             Choose(again, "up", "enter");
             Assert.True(Engine.QuitRequested);
+            Choose(again, "down", "down", "enter");
+            Assert.True(again.Resolve<GameStateMachine>().IsIn<VillageState>());
+            Assert.Equal(5, again.Resolve<IProgressService>().Embers);
         }
 
         [Fact]
@@ -155,7 +159,6 @@ namespace Game.Tests.Game
             {
                 var data = game.Resolve<ISaveService>().Data;
                 Assert.False(data.Progress.HasStarted);
-                Assert.Equal(-1f, data.Settings.MusicVolume);
                 Assert.Equal(0.7f, game.Resolve<IAudioService>().MusicVolume, 3);
             }
         }

@@ -26,6 +26,7 @@ namespace Game.Tests.Game
     public class PresentationTests
     {
         private const string RunStart = "«Очаг ещё тёплый. Это хорошо. Это ненадолго».";
+        private const string MapLine = "«Каждый шаг по этим коридорам стоит огня. Подземелье берёт плату за дорогу».";
 
         private static TMP_Text NarratorText => Object.FindAnyObjectByType<NarratorView>().transform.Find("Text").GetComponent<TMP_Text>();
         private static float NarratorAlpha => Object.FindAnyObjectByType<NarratorView>().GetComponent<CanvasGroup>().alpha;
@@ -74,6 +75,7 @@ namespace Game.Tests.Game
             var scene = new DungeonScene();
             scene.Game.Configs.Add(Build.Narrator());
             scene.Game.Asset<TutorialConfig>().HighlightSeconds = 3f;
+            scene.Game.Asset<TutorialConfig>().Lines.Add(new TutorialConfig.Line { Tip = TutorialTip.FlameBar, Text = "«Пламя — это всё, что у тебя есть»." });
             GameObject mapFrame = null, barFrame = null;
             scene.Game.Scene("Dungeon", () =>
             {
@@ -88,7 +90,7 @@ namespace Game.Tests.Game
             var tutorial = game.Resolve<ITutorialService>();
             Assert.True(tutorial.WasShown(TutorialTip.MapIntro));
             Assert.False(mapFrame.activeSelf);
-            while (NarratorText.text != "«Каждый шаг по этим коридорам стоит огня. Подземелье берёт плату за дорогу».") game.Frames();
+            Assert.True(game.FramesUntil(() => NarratorText.text == MapLine));
             game.Frames();
             Assert.True(mapFrame.activeSelf);
             Assert.True(tutorial.IsActive(TutorialTip.MapIntro));
@@ -97,11 +99,14 @@ namespace Game.Tests.Game
             Assert.False(mapFrame.activeSelf);
             Assert.False(tutorial.IsActive(TutorialTip.MapIntro));
 
-            game.Frames(60 * 12);
+            Assert.True(game.FramesUntil(() => barFrame.activeSelf));
+            game.Frames(170);
+            Assert.True(barFrame.activeSelf);
+            game.Frames(20);
             Assert.False(barFrame.activeSelf);
             tutorial.Show(TutorialTip.MapIntro);
             game.Frames(120);
-            Assert.NotEqual("«Каждый шаг по этим коридорам стоит огня. Подземелье берёт плату за дорогу».", NarratorText.text);
+            Assert.NotEqual(MapLine, NarratorText.text);
         }
 
         [Fact]

@@ -64,6 +64,13 @@ namespace Game.Tests.Game
             for (var i = 0; i < count; i++) Engine.Frame(seconds);
         }
 
+        /// <summary>Runs frames until <paramref name="done"/> holds, at most <paramref name="limit"/>; false if it never did.</summary>
+        public bool FramesUntil(Func<bool> done, int limit = 3600)
+        {
+            for (var i = 0; i < limit && !done(); i++) Frames();
+            return done();
+        }
+
         public void Press(string key)
         {
             GameHost.Press(key);

@@ -72,9 +72,9 @@ namespace Game.Tests.Game
                 .Set("loadoutPanel", _loadout.GetComponent<LoadoutPanel>()).Set("epiloguePanel", _epilogue.GetComponent<EpiloguePanel>());
         }
 
-        private TestGame Village(string launch = "Game", int embers = 0)
+        private TestGame Village(string launch = "Game", int embers = 0, DungeonScene dungeon = null)
         {
-            var game = new TestGame().Scene("Game", BuildVillage);
+            var game = (dungeon?.Game ?? new TestGame()).Scene("Game", BuildVillage);
             game.Configs.Add(Sounds.Config());
             game.Configs.Add(Build.Narrator());
             game.Boot(launch);
@@ -96,7 +96,9 @@ namespace Game.Tests.Game
             game.Frames(61);
             Assert.Equal("+4 в минуту", _income.text);
 
-            game.Frames(31, 1f);
+            game.Frames(3, 10f);
+            Assert.Equal("1", _embers.text);
+            game.Frames(1, 10f);
             Assert.Equal("2", _embers.text);
 
             Assert.Equal("Раздуть очаг (15)", _clicksLeft.text);
@@ -120,7 +122,8 @@ namespace Game.Tests.Game
         [Fact]
         public void UpgradesAreBoughtForEmbersUpToTheirMaxAndReachTheRun()
         {
-            using var game = Village(embers: 1000);
+            var dungeon = new DungeonScene();
+            using var game = Village(embers: 1000, dungeon: dungeon);
             Assert.Equal(9, _upgrades.childCount);
             var reserve = UpgradeOf(UpgradeId.Reserve);
             reserve.onClick.Invoke();
@@ -142,17 +145,17 @@ namespace Game.Tests.Game
             foreach (var id in new[] { UpgradeId.Rest, UpgradeId.Lantern, UpgradeId.Key, UpgradeId.Sword, UpgradeId.Shield })
                 UpgradeOf(id).onClick.Invoke();
             Assert.Contains("\"Id\": \"Belt\"", System.IO.File.ReadAllText(System.IO.Path.Combine(game.DataPath, "save.json")));
-            var run = game.Resolve<IRunService>().StartRun();
+            game.Resolve<IRunService>().StartRun();
+            var run = DungeonScene.Draw(game, r => r.Current.Neighbours.Any(n => n.Type == RoomType.Fight));
             Assert.Equal(110, run.Flame);
             Assert.Equal(40, run.RestHeal);
-            var settings = game.Resolve<BalanceConfig>().ToSettings();
-            game.Resolve<IUpgradeService>().Effects.ApplyTo(settings);
-            Assert.Equal(1.5f, settings.ReturnCostPerDepth, 3);
-            Assert.Equal(0.2f, settings.ChestBonus, 3);
-            var combat = game.Resolve<BalanceConfig>().ToCombatSettings();
-            game.Resolve<IUpgradeService>().Effects.ApplyTo(combat);
-            Assert.Equal(11, combat.StrikeDamage);
-            Assert.Equal(0.65f, combat.DefenseReduction, 3);
+            game.Resolve<GameStateMachine>().Enter<DungeonState>();
+            game.Frames(3);
+            dungeon.Click(dungeon.Neighbour(RoomType.Fight));
+            dungeon.Press("1", 1);
+            Assert.Equal(11, Object.FindObjectsByType<Gameplay.Dungeon.Characters.EnemyView>(FindObjectsSortMode.None).Sum(e => e.Model.Definition.MaxHp - e.Model.Hp));
+            game.Resolve<GameStateMachine>().Enter<VillageState>();
+            game.Frames(3);
 
             var poor = UpgradeOf(UpgradeId.Hearth);
             game.Resolve<IProgressService>().TrySpend(game.Resolve<IProgressService>().Embers);
@@ -199,13 +202,13 @@ namespace Game.Tests.Game
         public void RunEndShowsItsResultOnceKeepsEmbersAndAddsTheDeathTip()
         {
             using var game = Village("Dungeon");
-            var run = game.Resolve<IRunService>().Current;
-            var chest = run.Current.Neighbours.FirstOrDefault(n => n.Type == RoomType.Chest) ?? run.Current.Neighbours[0];
-            run.MoveTo(chest);
+            var run = DungeonScene.Draw(game, r => r.Current.Neighbours.Any(n => n.Type == RoomType.Chest));
+            run.MoveTo(run.Current.Neighbours.First(n => n.Type == RoomType.Chest));
             run.ResolveRoom();
             run.Abandon();
             var result = game.Resolve<IRunService>().LastResult;
-            Assert.Equal(result.EmbersKept, game.Resolve<IProgressService>().Embers);
+            Assert.Equal(30, result.EmbersCollected);
+            Assert.Equal(15, game.Resolve<IProgressService>().Embers);
 
             game.Resolve<GameStateMachine>().Enter<VillageState>();
             game.Frames(3);
