@@ -145,6 +145,24 @@ namespace Game.Tests.Game
             }
         }
 
+        [Fact]
+        public void ComicWithoutFadeAdvancesOnOnePressAndByItself()
+        {
+            var game = new TestGame();
+            var config = Build.Comics(3);
+            foreach (var comic in config.Comics) { comic.FadeSeconds = 0f; comic.SecondsPerFrame = 1f; }
+            game.Configs.Add(config);
+            using (game.Boot("MainMenu"))
+            {
+                game.Resolve<IComicService>().Play(ComicId.Intro, null);
+                var page = Object.FindAnyObjectByType<ComicPlayer>().transform.Find("Page");
+                game.Press("enter");
+                Assert.Equal(2, page.childCount);
+                game.Frames(70);
+                Assert.Equal(3, page.childCount);
+            }
+        }
+
         private static AudioSource[] Playing(string prefix)
             => Sounds.Sources.Where(s => s.isPlaying && s.clip.name.StartsWith(prefix)).ToArray();
 
@@ -230,6 +248,7 @@ namespace Game.Tests.Game
             scene.Game.Asset<LightingConfig>().Bloom = true;
             var hero = scene.Game.Asset<HeroConfig>().Prefab;
             Build.Object("Light", hero.transform, typeof(Light2D));
+            Build.Add<SpriteRenderer>("Body", scene.Game.Asset<EncounterTable>().Depths.Single().Groups.Single().Enemies[0].Prefab.transform).color = Color.gray;
             using var game = scene.Boot(r => r.Current.Neighbours.Any(n => n.Type == RoomType.Fight)).Game;
             game.Frames(120);
             var global = Object.FindObjectsByType<Light2D>(FindObjectsSortMode.None).Single(l => l.lightType == Light2D.LightType.Global);
@@ -246,6 +265,10 @@ namespace Game.Tests.Game
 
             var camera = Camera.main.transform;
             scene.Press("1", 1);
+            var hit = Object.FindObjectsByType<EnemyView>(FindObjectsSortMode.None).Single(e => e.Model.Hp < e.Model.Definition.MaxHp);
+            var body = hit.transform.Find("Body");
+            Assert.NotEqual(Vector3.zero, body.localPosition);
+            hit.PlayHit();
             var number = Object.FindObjectsByType<FloatingNumber>(FindObjectsSortMode.None).Single();
             Assert.Equal("−10", number.GetComponent<TMP_Text>().text);
             Assert.NotNull(Object.FindAnyObjectByType<ParticleSystem>());
@@ -258,6 +281,8 @@ namespace Game.Tests.Game
             game.Frames(60);
             Assert.True(number == null);
             Assert.Equal(Vector3.zero, camera.localPosition);
+            Assert.Equal(Color.gray, body.GetComponent<SpriteRenderer>().color);
+            Assert.Equal(Vector3.zero, body.localPosition);
         }
 
         [Fact]

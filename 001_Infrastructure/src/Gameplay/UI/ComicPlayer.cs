@@ -164,7 +164,9 @@ namespace Gameplay.UI
             group.blocksRaycasts = false;
             group.alpha = 0f;
             _shown.Add(group);
-            _fade = StartCoroutine(FadeIn(group));
+            // A zero-second fade would end inside StartCoroutine, before _fade is set.
+            if (_comic.FadeSeconds > 0f) _fade = StartCoroutine(FadeIn(group));
+            else group.alpha = 1f;
         }
 
         private bool IsEmpty(int index)

@@ -95,18 +95,26 @@ namespace Gameplay.Dungeon.Characters
             if (body == null || !isActiveAndEnabled)
                 return;
 
-            // Only one flash runs at a time. A new hit replaces the one already playing.
+            // Only one flash runs at a time. A new hit replaces the one already playing and keeps
+            // its original color and position, not the tinted and shaken ones.
             if (_hitRoutine != null)
                 StopCoroutine(_hitRoutine);
+            else
+            {
+                _baseColor = body.color;
+                _basePosition = body.transform.localPosition;
+            }
             _hitRoutine = StartCoroutine(HitRoutine());
         }
 
         private Coroutine _hitRoutine;
+        private Color _baseColor;
+        private Vector3 _basePosition;
 
         private IEnumerator HitRoutine()
         {
-            Color color = body.color;
-            Vector3 basePosition = body.transform.localPosition;
+            Color color = _baseColor;
+            Vector3 basePosition = _basePosition;
 
             // Unscaled time lets the flash play out even when timeScale is 0.
             for (float t = 0; t < hitFlashSeconds; t += Time.unscaledDeltaTime)
