@@ -335,6 +335,9 @@ namespace Gameplay.UI
             float showSeconds = (_voiceSeconds > 0f ? _voiceSeconds + voicePadding * 2f : ReadSeconds(_textLength))
                 + ReadSeconds(_hintLength)
                 + extraSeconds;
+            // Реплика с инструкцией висит дольше в hintHoldMultiplier раз.
+            if (_currentHasHint)
+                showSeconds *= hintHoldMultiplier;
 
             // Голос стартует после появления плашки и запаса.
             if (_pendingVoice != null && elapsed >= inFade + voicePadding)

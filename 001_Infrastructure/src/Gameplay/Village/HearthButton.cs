@@ -135,11 +135,11 @@ namespace Gameplay.Village
             // paused.
             _growth = Mathf.Lerp(_growth, target, 1f - Mathf.Exp(-growSpeed * Time.unscaledDeltaTime));
             fire.localScale = _fireBaseScale * _growth;
-            fireLight.localScale = _fireBaseScale * _growth * 4;
+            if (fireLight != null) fireLight.localScale = _fireBaseScale * _growth * 4;
             // Lifting by the extra pivot-to-bottom distance keeps the bottom edge still. For
             // example, with pivotToBottom 50 and growth 1.2, the fire moves up 10.
             fire.localPosition = _fireBasePosition + Vector3.up * (_growth - 1f) * _pivotToBottom * riseMultiplier;
-            fireLight.localPosition = _fireBasePosition + Vector3.up * (_growth - 1f) * _pivotToBottom * riseMultiplier;
+            if (fireLight != null) fireLight.localPosition = _fireBasePosition + Vector3.up * (_growth - 1f) * _pivotToBottom * riseMultiplier;
         }
 
         private void Refresh()

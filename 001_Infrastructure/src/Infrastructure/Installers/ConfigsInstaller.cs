@@ -34,7 +34,7 @@ namespace Infrastructure.Installers
             Container.BindInstance(OrDefault(narratorConfig)).AsSingle();
             Container.BindInstance(OrDefault(upgradeConfig)).AsSingle();
             Container.BindInstance(OrDefault(skillConfig)).AsSingle();
-            Container.BindInstance(gameConfig).AsSingle();
+            Container.BindInstance(OrDefault(gameConfig)).AsSingle();
             Container.BindInstance(OrDefault(dungeonConfig)).AsSingle();
             Container.BindInstance(OrDefault(roomsConfig)).AsSingle();
             Container.BindInstance(OrDefault(heroConfig)).AsSingle();

@@ -371,9 +371,14 @@ namespace Infrastructure.Services.Audio
             foreach (KeyValuePair<Ambience, AudioSource> pair in _loops)
             {
                 AudioConfig.AmbienceEntry entry = _audio.Get(pair.Key);
-                // Inactive loops are left to their fade-out.
+                // Inactive loops are left to their fade-out. An active loop still fading in stops
+                // its fade, which would otherwise end at the old volume.
                 if (_activeLoops.Contains(pair.Key) && entry != null)
+                {
+                    if (_loopFades.TryGetValue(pair.Key, out Coroutine running) && running != null)
+                        _runner.StopCoroutine(running);
                     pair.Value.volume = SfxVolume * entry.Volume;
+                }
             }
         }
 
