@@ -141,10 +141,7 @@ namespace Core.Dungeon
             var bossRoom = new FloorNode(bossRoomId) { Type = RoomType.Boss, Parent = entrance };
             entrance.Connect(bossRoom);
 
-            var floorDepth = depth;
-            var floorSeed = seed;
-            var floorNodes = new List<FloorNode> { entrance, bossRoom };
-            return Finish(floorDepth, floorSeed, floorNodes, entrance, bossRoom);
+            return Finish(depth, seed, new List<FloorNode> { entrance, bossRoom }, entrance, bossRoom);
         }
 
         private static Floor Finish(int depth, int seed, List<FloorNode> nodes, FloorNode entrance, FloorNode exit)
