@@ -29,7 +29,7 @@ namespace Core.Combat
 
         public int Turn { get; private set; } = 1;
 
-        // Stan „czekam na wybór gracza" — dwufazowe tury wrogów (docs/11_enemies.md, faza D).
+        // Stan „czekam na wybór gracza" — dwufazowe tury wrogów.
         // Domyślnie wyłączony: testy i presety dostają wrogów od razu. UI (Combat.cs) to włącza.
         // Estado "aguardando a jogada do jogador" — turnos inimigos em duas fases. Default off:
         // testes e presets recebem os inimigos de imediato; a UI (Combat.cs) liga a espera.
@@ -46,7 +46,7 @@ namespace Core.Combat
         private bool _pendingDefending;
         private int _pendingCounter;
 
-        // HeroTurnEnded dispara no fim do turno do herói (faza D), quando a lógica pausa e
+        // HeroTurnEnded dispara no fim do turno do herói, quando a lógica pausa e
         // espera o jogador — só a UI sabe dessa pausa (o TurnEnded cobre o fim do turno todo).
         public event Action<CombatEvent> EventHappened;
         public event Action TurnEnded;
@@ -194,7 +194,7 @@ namespace Core.Combat
         }
 
         /// <summary>
-        /// Koniec tury gracza: wygrana, albo (faza D) pauza na wybór kontynuacji — albo,
+        /// Koniec tury gracza: wygrana, albo pauza na wybór kontynuacji — albo,
         /// przy AutoEnemyTurn, ruch wrogów zaraz (testy i presety).
         /// </summary>
         private bool FinishTurn(bool defending, int counterDamage)
@@ -301,7 +301,7 @@ namespace Core.Combat
             }
         }
 
-        /// <summary>Obrażenia wrogów wchodzące w bohatera (niski Ogień + obrona). Parent 05 §4.</summary>
+        /// <summary>Obrażenia wrogów wchodzące w bohatera (niski Ogień + obrona).</summary>
         public int IncomingDamage(int baseDamage, bool defending)
         {
             double damage = baseDamage;
@@ -371,9 +371,9 @@ namespace Core.Combat
     }
 
     /// <summary>
-    /// Ustawienia walki. Końcowe wartości pochodzą z balansu (strona 11–12).
+    /// Ustawienia walki. Końcowe wartości pochodzą z balansu.
     /// /
-    /// Settings do combate — valores finais vêm do balanceamento (páginas 11–12).
+    /// Settings do combate — valores finais vêm do balanceamento.
     /// </summary>
     public sealed class CombatSettings
     {
@@ -383,10 +383,10 @@ namespace Core.Combat
         /// </summary>
         public int StrikeDamage = 10;
 
-        /// <summary>Obrona: o tyle procent mniej obrażeń wchodzi. Parent: 50%.</summary>
+        /// <summary>Obrona: o tyle procent mniej obrażeń wchodzi. Domyślnie: 50%.</summary>
         public float DefenseReduction = 0.50f;
 
-        /// <summary>Niski Ogień wzmacnia wrogów. Parent: +25%.</summary>
+        /// <summary>Niski Ogień wzmacnia wrogów. Domyślnie: +25%.</summary>
         public float LowFlameEnemyBonus = 0.25f;
 
         /// <summary>Skalowanie skillowych obrażeń.</summary>

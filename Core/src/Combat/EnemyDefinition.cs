@@ -37,9 +37,9 @@ namespace Core.Combat
     }
 
     /// <summary>
-    /// Definicja wroga (ujednolicony zestaw — docs/11_enemies.md).
+    /// Definicja wroga (ujednolicony zestaw).
     ///
-    /// Definição de um inimigo (conjunto unificado — docs/11_enemies.md).
+    /// Definição de um inimigo (conjunto unificado).
     ///
     /// Pattern jest cykliczny — ruchy powtarzają się w kółko.
     ///
