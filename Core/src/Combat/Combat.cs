@@ -30,9 +30,9 @@ namespace Core.Combat
         public int Turn { get; private set; } = 1;
 
         // Stan „czekam na wybór gracza" — dwufazowe tury wrogów.
-        // Domyślnie wyłączony: testy i presety dostają wrogów od razu. UI (Combat.cs) to włącza.
+        // Domyślnie wyłączony: testy i presety dostają wrogów od razu. UI (CombatController) to włącza.
         // Estado "aguardando a jogada do jogador" — turnos inimigos em duas fases. Default off:
-        // testes e presets recebem os inimigos de imediato; a UI (Combat.cs) liga a espera.
+        // testes e presets recebem os inimigos de imediato; a UI (CombatController) liga a espera.
         public bool AutoEnemyTurn { get; set; } = true;
         /// <summary>
         /// True between the hero's action and EnemyTurn(). Act and UseSkill refuse input while it
