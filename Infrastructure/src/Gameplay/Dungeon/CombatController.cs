@@ -106,7 +106,7 @@ namespace Gameplay.Dungeon
             {
                 settings.StrikeDamage = 99999;
                 settings.SkillDamageMultiplier = 1000f;
-                Debug.LogWarning($"[Тест] {"Огромный урон включён"} (GameConfig → One Hit Kill).");
+                Debug.LogWarning("[Тест] Огромный урон включён (GameConfig → One Hit Kill).");
             }
 
             // This is set at the start of every fight, so turning GodMode off takes effect at the
