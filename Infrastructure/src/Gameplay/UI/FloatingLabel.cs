@@ -36,10 +36,10 @@ namespace Gameplay.UI
                 go.transform.position = anchor.position;
                 // Last sibling draws over the rest of the canvas.
                 go.transform.SetAsLastSibling();
-                var text2 = go.AddComponent<TextMeshProUGUI>();
-                text2.raycastTarget = false;
-                text2.rectTransform.sizeDelta = new Vector2(400f, 80f);
-                tmp = text2;
+                var uiText = go.AddComponent<TextMeshProUGUI>();
+                uiText.raycastTarget = false;
+                uiText.rectTransform.sizeDelta = new Vector2(400f, 80f);
+                tmp = uiText;
 
                 // Keeps the rise in screen terms. With a lossy scale of 0.5, a rise of 80 becomes
                 // 40.
@@ -50,10 +50,10 @@ namespace Gameplay.UI
             else
             {
                 go.transform.position = anchor.position;
-                var text2 = go.AddComponent<TextMeshPro>();
+                var worldText = go.AddComponent<TextMeshPro>();
                 // Drawn above renderers with a lower sorting order.
-                text2.sortingOrder = 100;
-                tmp = text2;
+                worldText.sortingOrder = 100;
+                tmp = worldText;
 
                 // With the defaults, font 36 becomes 6 and a rise of 80 becomes 1 world unit.
                 fontSize /= 6f;
