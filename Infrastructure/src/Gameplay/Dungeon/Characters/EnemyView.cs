@@ -113,24 +113,21 @@ namespace Gameplay.Dungeon.Characters
 
         private IEnumerator HitRoutine()
         {
-            Color color = _baseColor;
-            Vector3 basePosition = _basePosition;
-
             // Unscaled time lets the flash play out even when timeScale is 0.
             for (float t = 0; t < hitFlashSeconds; t += Time.unscaledDeltaTime)
             {
                 // fade runs from 1 down to 0. Halfway through the default 0.15 s, fade is 0.5 and
                 // the shake radius is 0.04.
                 float fade = 1f - t / hitFlashSeconds;
-                body.color = Color.Lerp(color, hitColor, fade);
-                body.transform.localPosition = basePosition + (Vector3)(UnityEngine.Random.insideUnitCircle * (hitShake * fade));
+                body.color = Color.Lerp(_baseColor, hitColor, fade);
+                body.transform.localPosition = _basePosition + (Vector3)(UnityEngine.Random.insideUnitCircle * (hitShake * fade));
                 yield return null;
             }
 
             // The loop ends before fade reaches 0, so the exact color and position are restored
             // here.
-            body.color = color;
-            body.transform.localPosition = basePosition;
+            body.color = _baseColor;
+            body.transform.localPosition = _basePosition;
             _hitRoutine = null;
         }
 
