@@ -48,7 +48,7 @@ namespace Gameplay.Dungeon.Rooms
             Current = _container.InstantiatePrefabForComponent<RoomView>(prefab, transform);
             Current.name = $"Room {node.Id} ({node.Type})";
             Current.Setup(node, _config.PickBackground(floor, node));
-            // Boss nodes may use a prefab marked Combat without a warning. Any other mismatch is
+            // Boss nodes may use a prefab marked Fight without a warning. Any other mismatch is
             // logged and the room is still used.
             if (Current.Type != node.Type && (node.Type != RoomType.Boss || Current.Type != RoomType.Fight))
                 Debug.LogWarning(
